@@ -99,10 +99,28 @@ namespace UpdateDotNetConfig
 
         public void RemoveNode(string xpath, XmlNode node)
         {
+            XmlNode entry = findNode(xpath, node);
+            entry.ParentNode.RemoveChild(entry);
         }
 
         public void ReplaceNode(string xpath, XmlNode node)
         {
+            XmlNode entry = findNode(xpath, node);
+            entry.ParentNode.ReplaceChild(xmlDoc.ImportNode(node, false), entry);
+        }
+
+        /// <summary>
+        /// Finds the entry under the XPath whose name is that of the given node.
+        /// </summary>
+        private XmlNode findNode(string xpath, XmlNode node)
+        {
+            string name = node.Attributes["name"].Value;
+            foreach (XmlNode element in xmlDoc.SelectNodes(xpath).Item(0).ChildNodes)
+            {
+                if (element.Attributes["name"] != null && element.Attributes["name"].Value == name)
+                    return element;
+            }
+            return null;
         }
 
         public void Save()

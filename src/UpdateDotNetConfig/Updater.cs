@@ -45,7 +45,7 @@ namespace UpdateDotNetConfig
                         Configuration configuration = new Configuration((string)oConfig);
 
                         String parentPath = null;
-                        for (int i = 1; i < fragment.getPathCount(); i++)
+                        for (int i = 1; action == "add" && i < fragment.getPathCount(); i++)
                         {
                             parentPath = fragment.getPath(i);
                             if (!configuration.DoesPathExist(parentPath))
@@ -58,11 +58,15 @@ namespace UpdateDotNetConfig
                         //Check if fragment already exists
                         bool fragmentExists = configuration.findEntry(xpath, nameAttribute.Value);
 
-                        if (!fragmentExists)
+                        if (action == "add" && !fragmentExists)
                         {
                             //Add fragment to config file
                             configuration.AddNode(xpath, fragmentNode);
                         }
+                        else if (action == "remove" && fragmentExists)
+                            configuration.RemoveNode(xpath, fragmentNode);
+                        else if (action == "replace" && fragmentExists)
+                            configuration.ReplaceNode(xpath, fragmentNode);
 
                         //Save configuration
                         configuration.Save();

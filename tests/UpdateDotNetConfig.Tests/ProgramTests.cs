@@ -107,6 +107,31 @@ namespace UpdateDotNetConfig.Tests
         }
 
         [Fact]
+        public void RemoveTakesOutOnlyTheNamedEntries()
+        {
+            WriteFragment("providers.xml", "configuration/system.data/DbProviderFactories", "<add name=\"Odbc\" />");
+
+            Run("remove");
+
+            Assert.Equal(0, Select(Versions[2], "//add[@name='Odbc']").Count);
+            Assert.Equal(1, Select(Versions[2], "//add[@name='OleDb']").Count);
+        }
+
+        [Fact]
+        public void ReplaceChangesTheNamedEntryOnlyWhereItStands()
+        {
+            File.WriteAllText(MachineConfig(Versions[3]), "<configuration />");
+            WriteFragment("providers.xml", "configuration/system.data/DbProviderFactories",
+                "<add name=\"Odbc\" invariant=\"Changed\" />");
+
+            Run("replace");
+
+            Assert.Equal("Changed", Select(Versions[2], "//add[@name='Odbc']/@invariant").Item(0).Value);
+            Assert.Equal(1, Select(Versions[2], "//add[@name='OleDb']").Count);
+            Assert.Equal(0, Select(Versions[3], "configuration/*").Count);
+        }
+
+        [Fact]
         public void HelpListsTheOptions()
         {
             string output;
