@@ -43,12 +43,12 @@ namespace Plossum.CommandLine
     /// </summary>
     public class CommandLineParser
     {
-        private object options;
+        internal object Options;
         internal List<string> Errors = new List<string>();
 
         public CommandLineParser(object options)
         {
-            this.options = options;
+            Options = options;
             UsageInfo = new UsageInfo(this);
         }
 
@@ -59,18 +59,13 @@ namespace Plossum.CommandLine
             get { return Errors.Count > 0; }
         }
 
-        internal object Options
-        {
-            get { return options; }
-        }
-
         /// <summary>
         /// Members marked with CommandLineOptionAttribute, with their attribute.
         /// </summary>
         internal Dictionary<MemberInfo, CommandLineOptionAttribute> GetOptions()
         {
             Dictionary<MemberInfo, CommandLineOptionAttribute> result = new Dictionary<MemberInfo, CommandLineOptionAttribute>();
-            foreach (MemberInfo member in options.GetType().GetMembers())
+            foreach (MemberInfo member in Options.GetType().GetMembers())
             {
                 CommandLineOptionAttribute attribute = (CommandLineOptionAttribute)Attribute.GetCustomAttribute(member, typeof(CommandLineOptionAttribute));
                 if (attribute != null)
@@ -86,7 +81,7 @@ namespace Plossum.CommandLine
         {
             string[] args = Environment.GetCommandLineArgs();
             Dictionary<MemberInfo, CommandLineOptionAttribute> all = GetOptions();
-            Dictionary<MemberInfo, int> counts = new Dictionary<MemberInfo, int>();
+            List<MemberInfo> given = new List<MemberInfo>();
 
             for (int i = 1; i < args.Length; i++)
             {
@@ -111,7 +106,7 @@ namespace Plossum.CommandLine
                     continue;
                 }
 
-                counts[member] = counts.ContainsKey(member) ? counts[member] + 1 : 1;
+                given.Add(member);
                 PropertyInfo property = member as PropertyInfo;
                 Type type = property != null ? property.PropertyType : ((FieldInfo)member).FieldType;
                 if (type == typeof(bool))
@@ -133,7 +128,7 @@ namespace Plossum.CommandLine
 
             foreach (KeyValuePair<MemberInfo, CommandLineOptionAttribute> option in all)
             {
-                if (!counts.ContainsKey(option.Key) && option.Value.MinOccurs > 0)
+                if (!given.Contains(option.Key) && option.Value.MinOccurs > 0)
                     Errors.Add("Missing required option '" + option.Key.Name.ToLower() + "'.");
             }
         }
@@ -143,9 +138,9 @@ namespace Plossum.CommandLine
             try
             {
                 if (member is PropertyInfo)
-                    ((PropertyInfo)member).SetValue(options, value, null);
+                    ((PropertyInfo)member).SetValue(Options, value, null);
                 else
-                    ((FieldInfo)member).SetValue(options, value);
+                    ((FieldInfo)member).SetValue(Options, value);
             }
             catch (TargetInvocationException e)
             {
@@ -171,7 +166,7 @@ namespace Plossum.CommandLine
         public string GetHeaderAsString(int width)
         {
             CommandLineManagerAttribute manager = (CommandLineManagerAttribute)Attribute.GetCustomAttribute(parser.Options.GetType(), typeof(CommandLineManagerAttribute));
-            return manager == null ? "" : Wrap(manager.ApplicationName + "\n" + manager.Copyright, width);
+            return Wrap(manager.ApplicationName + "\n" + manager.Copyright, width);
         }
 
         public string GetOptionsAsString(int width)
