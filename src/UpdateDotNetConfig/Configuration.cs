@@ -48,7 +48,7 @@ namespace UpdateDotNetConfig
             foreach (XmlNode element in childNodes)
             {
                 XmlAttributeCollection attributes = element.Attributes;
-                for (int nextAttribI = 0; nextAttribI < attributes.Count; nextAttribI++)
+                for (int nextAttribI = 0; attributes != null && nextAttribI < attributes.Count; nextAttribI++)
                 {
                     if ((attributes[nextAttribI].Name == "name"))
                     {
@@ -117,7 +117,7 @@ namespace UpdateDotNetConfig
             string name = node.Attributes["name"].Value;
             foreach (XmlNode element in xmlDoc.SelectNodes(xpath).Item(0).ChildNodes)
             {
-                if (element.Attributes["name"] != null && element.Attributes["name"].Value == name)
+                if (element.Attributes != null && element.Attributes["name"] != null && element.Attributes["name"].Value == name)
                     return element;
             }
             return null;

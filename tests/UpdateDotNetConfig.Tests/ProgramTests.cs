@@ -13,7 +13,7 @@ namespace UpdateDotNetConfig.Tests
     public class ProgramTests : IDisposable
     {
         private const string Config =
-            "<configuration><system.data><DbProviderFactories>" +
+            "<configuration><system.data><DbProviderFactories><!-- providers -->" +
             "<add name=\"Odbc\" invariant=\"System.Data.Odbc\" />" +
             "<add name=\"OleDb\" invariant=\"System.Data.OleDb\" />" +
             "</DbProviderFactories></system.data></configuration>";
