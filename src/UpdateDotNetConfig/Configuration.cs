@@ -50,9 +50,9 @@ namespace UpdateDotNetConfig
                 XmlAttributeCollection attributes = element.Attributes;
                 for (int nextAttribI = 0; attributes != null && nextAttribI < attributes.Count; nextAttribI++)
                 {
-                    if ((attributes[nextAttribI].Name == "name"))
+                    if (attributes[nextAttribI].Name == "name")
                     {
-                        if ((attributes[nextAttribI].Value == name))
+                        if (attributes[nextAttribI].Value == name)
                         {
                             return true;
                         }
